@@ -8,6 +8,62 @@ namespace Restore.UIControls
 {
     public partial class RestoreUIControl : System.Windows.Forms.UserControl
     {
+        private bool bOperationinProgress, bLoginStatus, bLoadCustom, bExchRestoreinProgress;
+        private bool hasExchangeRestoreErrors, bSilentInterface;
+        private string langfile = "";
+        private object state;
+        private RestoreList cRestoreList = new RestoreList();
+        private RestoreClass cRestItem;
+        private FileEventArgs fArgs;
+
+        public event FileInfoEventHandler FileInfoRequested;
+        public event RestoreDoneEventHandler RestoreFinished;
+        public event RestoreEventHandler Cancelled;
+
+        public RestoreUIControl()
+        {
+            InitializeComponent();
+            BindDateSearch();
+        }
+
+        /// <summary>
+        /// The files to restore, where they are stored and the folder to restore them to.
+        /// </summary>
+        public RestoreList RestoreList
+        {
+            get { return cRestoreList; }
+        }
+
+        /// <summary>
+        /// Names the language file whose [restore] section holds the control's texts.
+        /// </summary>
+        public string LanguageFile
+        {
+            set
+            {
+                langfile = value;
+                bLoadCustom = true;
+                BindDateSearch();
+            }
+        }
+
+        /// <summary>
+        /// Restores with the silent interface on the calling thread and returns when done.
+        /// </summary>
+        public void RestoreSilent()
+        {
+            bSilentInterface = true;
+            Restore_Tick();
+        }
+
+        private void btnRestore_Click(object sender, System.EventArgs e)
+        {
+            btnList.Enabled = false;
+            btnRestore.Enabled = false;
+            UpdateAllItems();
+            tmrRestore.Enabled = true;
+        }
+
         private void tmrRestore_Tick(object sender, System.EventArgs e)
         {
             // Written at log level 3 on every tick.
@@ -260,8 +316,8 @@ namespace Restore.UIControls
         }
         /// <summary>
         /// The silent counterpart of the timer tick. It polls the same state in a loop every 100 ms
-        /// on the calling thread and reports only to the log. It returns only when the finish
-        /// branch sets CanClose or an exception leaves the loop.
+        /// on the calling thread and reports only to the log. It returns when the finish or the
+        /// cancel branch sets CanClose or an exception leaves the loop.
         /// </summary>
         private void Restore_Tick()
         {
@@ -272,14 +328,14 @@ namespace Restore.UIControls
             {
                 while (CanClose == false)
                 {
-                    // Cancellation does not set CanClose. Leaving the loop on cancel depends on
-                    // other code outside this loop.
+                    // Cancellation ends the loop after the cancel work.
                     if (Manager.ProcessCancelled == true)
                     {
                         cRestoreList.Logout();
                         Manager.CanClose = true;
                         cRestoreList.ReleaseFTPComponent();
                         OnCancelled(e);
+                        CanClose = true;
                     }
                     else
                     {
@@ -355,9 +411,8 @@ namespace Restore.UIControls
                                 }
                             }
 
-                            // This condition compares against successful downloads only. Failed
-                            // downloads do not start an extract here.
-                            if (cRestoreList.RestoreDoneCount + cRestoreList.RestoreErrorCount < cRestoreList.DownloadDoneCount)
+                            // Failed downloads count as handled here too, as in the timer tick.
+                            if (cRestoreList.RestoreDoneCount + cRestoreList.RestoreErrorCount < cRestoreList.DownloadDoneCount + cRestoreList.DownloadErrorCount)
                             {
                                 try
                                 {
@@ -466,6 +521,121 @@ namespace Restore.UIControls
             {
 
             }
+        }
+
+        private bool DoLogin(bool bLogError)
+        {
+            try
+            {
+                return cRestoreList.Login();
+            }
+            catch (System.Exception ex)
+            {
+                if (bLogError == true)
+                    Manager.WriteLog("Login failed, Error: " + ex.Message, 0);
+                return false;
+            }
+        }
+
+        private void AddStatus(string sText)
+        {
+            if (bSilentInterface == false)
+                lstStatus.Items.Add(sText);
+            Manager.WriteLog(sText, 0);
+        }
+
+        // Reads key=value under [section] of an ini file; the default when the file, section or key is absent.
+        private string GetIniFileString(string sFile, string sSection, string sKey, string sDefault)
+        {
+            if (System.IO.File.Exists(sFile) == false)
+                return sDefault;
+            string sCurrent = "";
+            foreach (string sLine in System.IO.File.ReadAllLines(sFile))
+            {
+                string sText = sLine.Trim();
+                int iEquals = sText.IndexOf('=');
+                if (sText.StartsWith("[") && sText.EndsWith("]"))
+                    sCurrent = sText.Substring(1, sText.Length - 2).Trim();
+                else if (iEquals > 0 && string.Compare(sCurrent, sSection, true) == 0 && string.Compare(sText.Substring(0, iEquals).Trim(), sKey, true) == 0)
+                    return sText.Substring(iEquals + 1).Trim();
+            }
+            return sDefault;
+        }
+
+        private void UpdateProgressItem(RestoreClass cItem)
+        {
+            int iIndex = cRestoreList.IndexOf(cItem);
+            string sText = cItem.SubFolder + "/" + cItem.FileName + "    " + cItem.State;
+            while (lstProgress.Items.Count <= iIndex)
+                lstProgress.Items.Add("");
+            if (lstProgress.Items[iIndex].ToString() != sText)
+                lstProgress.Items[iIndex] = sText;
+        }
+
+        private void UpdateAllItems()
+        {
+            foreach (RestoreClass cItem in cRestoreList)
+                UpdateProgressItem(cItem);
+        }
+
+        // Extracts the item at the extract count: its base archive, if any, then its own over it.
+        private void StartRestore()
+        {
+            RestoreClass cItem = cRestoreList[cRestoreList.ExtractCount - 1];
+            string sFolder = System.IO.Path.Combine(cRestoreList.RestoreFolder, cItem.StoreName);
+            try
+            {
+                if (cItem.BaseFileName != "")
+                    Xceed.Zip.QuickZip.Unzip(cItem.LocalBaseFile, sFolder, true, true);
+                Xceed.Zip.QuickZip.Unzip(cItem.LocalFile, sFolder, true, true);
+                cItem.State = "Restored";
+                cRestoreList.RestoreDoneCount++;
+            }
+            catch (System.Exception ex)
+            {
+                Manager.WriteLog("Error restoring " + cItem.FileName + ", Error: " + ex.Message, 0);
+                cItem.State = "Restore failed";
+                cRestoreList.RestoreErrorCount++;
+            }
+        }
+
+        // Hands each restored mail store to the mail server.
+        private void ExchangeRestore()
+        {
+            foreach (RestoreClass cItem in cRestoreList)
+            {
+                if (cItem.StoreName != "" && cItem.State == "Restored")
+                {
+                    if (ExchangeServer.RestoreStore(cItem.StoreName, System.IO.Path.Combine(cRestoreList.RestoreFolder, cItem.StoreName)) == true)
+                    {
+                        cItem.State = "Mail store restored";
+                    }
+                    else
+                    {
+                        cItem.State = "Mail store refused";
+                        hasExchangeRestoreErrors = true;
+                    }
+                }
+            }
+            bExchRestoreinProgress = false;
+        }
+
+        protected virtual void OnFileInfoRequested(FileEventArgs e)
+        {
+            if (FileInfoRequested != null)
+                FileInfoRequested(this, e);
+        }
+
+        protected virtual void OnCancelled(System.EventArgs e)
+        {
+            if (Cancelled != null)
+                Cancelled(this, e);
+        }
+
+        protected virtual void OnRestoreFinished()
+        {
+            if (RestoreFinished != null)
+                RestoreFinished(this, System.EventArgs.Empty);
         }
     }
 }

@@ -18,4 +18,23 @@ namespace Restore.UIControls
     public delegate void SearchEventHandler(object sender, SelectInfoEventArgs e);
     public delegate void FileRestoreDoneEventHandler(object sender, FileIDEventArgs e);
     public delegate void FileInfoEventHandler(object sender, FileEventArgs e);
+
+    /// <summary>
+    /// Carries the restore item whose file information is requested.
+    /// </summary>
+    public class FileEventArgs : System.EventArgs
+    {
+        public RestoreClass RestoreItem;
+
+        public FileEventArgs(RestoreClass cItem)
+        {
+            RestoreItem = cItem;
+        }
+    }
+    public class FileIDEventArgs : System.EventArgs
+    {
+    }
+    public class SelectInfoEventArgs : System.EventArgs
+    {
+    }
 }
