@@ -564,18 +564,24 @@ namespace Restore.UIControls
 
         private void UpdateProgressItem(RestoreClass cItem)
         {
-            int iIndex = cRestoreList.IndexOf(cItem);
+            UpdateProgressRow(cRestoreList.IndexOf(cItem));
+        }
+
+        private void UpdateAllItems()
+        {
+            for (int iIndex = 0; iIndex < cRestoreList.Count; iIndex++)
+                UpdateProgressRow(iIndex);
+        }
+
+        // Shows the item at iIndex and its state in the progress list.
+        private void UpdateProgressRow(int iIndex)
+        {
+            RestoreClass cItem = cRestoreList[iIndex];
             string sText = cItem.SubFolder + "/" + cItem.FileName + "    " + cItem.State;
             while (lstProgress.Items.Count <= iIndex)
                 lstProgress.Items.Add("");
             if (lstProgress.Items[iIndex].ToString() != sText)
                 lstProgress.Items[iIndex] = sText;
-        }
-
-        private void UpdateAllItems()
-        {
-            foreach (RestoreClass cItem in cRestoreList)
-                UpdateProgressItem(cItem);
         }
 
         // Extracts the item at the extract count: its base archive, if any, then its own over it.
