@@ -87,6 +87,8 @@ namespace Restore.UIControls
                         Manager.CanClose = true;
                         cRestoreList.ReleaseFTPComponent();
                         OnCancelled(e);
+                        // The timer is stopped so the cancel work and the event run only once.
+                        tmrRestore.Enabled = false;
                     }
                     else
                     {

@@ -88,7 +88,7 @@ public class RestoreTests
     }
 
     [Fact]
-    public void InteractiveRestoreExtractsBaseThenIncrementAndFinishesOnce()
+    public void InteractiveRestoreExtractsBaseThenIncrementAndFinishesOnceAndCancelsOnce()
     {
         RestoreUIControl cControl = Control(sStore, Item("inc.zip", "full.zip", ""));
         int iFinished = 0;
@@ -103,6 +103,12 @@ public class RestoreTests
         Assert.Equal("Restore Complete.", lstStatus.Items[lstStatus.Items.Count - 1]);
         Assert.Contains("day/inc.zip    Restored", Find<ListBox>(cControl, "lstProgress").Items.Cast<string>());
         Assert.True(Find<Button>(cControl, "btnRestore").Enabled && Find<Button>(cControl, "btnList").Enabled);
+
+        int iCancelled = 0;
+        cControl.Cancelled += (s, e) => iCancelled++;
+        Manager.ProcessCancelled = true;
+        ClickRestore(cControl, () => iCancelled > 0);
+        Assert.Equal(1, iCancelled);
     }
 
     [Fact]
