@@ -145,7 +145,7 @@ namespace Restore.UIControls
         {
             if (bLocal == false && bCloud == false)
             {
-                FtpWebRequest cRequest = (FtpWebRequest)WebRequest.Create(Location);
+                WebRequest cRequest = WebRequest.Create(Location);
                 cRequest.Method = WebRequestMethods.Ftp.ListDirectory;
                 cRequest.Credentials = new NetworkCredential(UserName, Password);
                 cRequest.GetResponse().Close();
